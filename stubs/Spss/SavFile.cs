@@ -34,9 +34,11 @@ namespace Spss
                 WriteText(writer, "", 64);
                 writer.Write(new byte[3]);
 
+                List<string> longNames = new List<string>();
                 for (int i = 0; i < variables.Count; i++)
                 {
                     WriteVariable(writer, variables[i], "V" + (i + 1));
+                    longNames.Add("V" + (i + 1) + "=" + variables[i].Name);
                 }
 
                 int position = 1;
@@ -49,10 +51,10 @@ namespace Spss
                         writer.Write(numeric.ValueLabels.Count);
                         foreach (KeyValuePair<double, string> valueLabel in numeric.ValueLabels)
                         {
-                            byte[] label = Text.GetBytes(valueLabel.Value);
+                            int length = Text.GetByteCount(valueLabel.Value);
                             writer.Write(valueLabel.Key);
-                            writer.Write((byte)label.Length);
-                            WriteText(writer, valueLabel.Value, (label.Length + 8) / 8 * 8 - 1);
+                            writer.Write((byte)length);
+                            WriteText(writer, valueLabel.Value, (length + 8) / 8 * 8 - 1);
                         }
                         writer.Write(4);
                         writer.Write(1);
@@ -72,11 +74,6 @@ namespace Spss
                     writer.Write((int)variable.Alignment);
                 }
 
-                List<string> longNames = new List<string>();
-                for (int i = 0; i < variables.Count; i++)
-                {
-                    longNames.Add("V" + (i + 1) + "=" + variables[i].Name);
-                }
                 byte[] longNameBytes = Text.GetBytes(string.Join("\t", longNames));
                 writer.Write(7);
                 writer.Write(13);
