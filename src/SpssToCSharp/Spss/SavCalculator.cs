@@ -226,13 +226,13 @@ namespace SpssToCSharp.Spss
 
         private int CalculateHouseholdMembersAfter(int householdID, int index)
         {
-            int tmpUchmID;
+            int tmpHouseholdID;
             if (index + 1 < sourceDoc.Cases.Count)
             {
-                tmpUchmID = ObjectToInt(sourceDoc.Cases[index + 1][indexColHouseholdID]);
-                if (tmpUchmID == householdID)
+                tmpHouseholdID = ObjectToInt(sourceDoc.Cases[index + 1][indexColHouseholdID]);
+                if (tmpHouseholdID == householdID)
                 {
-                    return CalculateHouseholdMembersAfter(tmpUchmID, index + 1) + 1;
+                    return CalculateHouseholdMembersAfter(tmpHouseholdID, index + 1) + 1;
                 }
             }
             return 1;
