@@ -47,9 +47,9 @@ namespace SpssToCSharp.Spss
             Console.WriteLine(row[0] + "," + ObjectToString(row[1]) + "," + ObjectToString(row[2]) + "," + row[3] + "," + ObjectToString(row[4]) + "," + row[5] + "," + row[6] + "," + row[7] + "," + row[8]);
         }
 
-        private string ObjectToString(object rowAsString)
+        private string ObjectToString(object value)
         {
-            return (rowAsString as string).Trim();        
+            return (value as string).Trim();        
         }
     }
 }
