@@ -15,8 +15,6 @@ namespace SpssToCSharp.Spss
 
         public void Test()
         {
-            int counter = 0;
-
             // Output the header
             Console.WriteLine("");
 
@@ -24,7 +22,6 @@ namespace SpssToCSharp.Spss
             foreach (SpssCase row in sourceDoc.Cases)
             {
                 OutputCalc(row);
-                counter++;
             }
         }
 
